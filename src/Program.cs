@@ -80,6 +80,8 @@ internal class Program
         app.UseRouting();
         app.MapControllers();
         app.MapBlazorHub();
+        // Serves the registered health checks.
+        app.MapHealthChecks("/health");
         // Any unmatched route serves the Blazor host page, letting the client-side router show the
         // not-found view.
         app.MapFallbackToPage("/_Host");

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Radzen;
 using Radzen.Blazor;
-using GalnoRix.FIXAcceptor;
 using System.Text.Json;
 using System.Linq;
 

@@ -1,0 +1,10 @@
+namespace GalnoRix.Data
+{
+    // One key=value line of the config file and the section it stands in.
+    public class ConfigItem
+    {
+        public string Section { get; set; }
+        public string Key { get; set; }
+        public string Value { get; set; }
+    }
+}
