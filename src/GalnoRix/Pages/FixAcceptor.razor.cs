@@ -255,7 +255,7 @@ namespace GalnoRix.Pages
                                 // Each row's button captures its own message through the template
                                 // parameter, so clicking copies that row's content and not the
                                 // selected one.
-                                cell.AddComponentParameter(133, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Copy(message)));
+                                cell.AddComponentParameter(133, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => Copy(message)));
                                 cell.AddComponentParameter(134, "ButtonStyle", ButtonStyle.Primary);
                                 cell.CloseComponent();
                             }));
