@@ -1,0 +1,48 @@
+using Bunit;
+using GalnoRix.Pages;
+using Xunit;
+
+namespace GalnoRix.Tests;
+
+public class ConfigTests : PageContext
+{
+    [Fact]
+    public void PageListsEntriesAndWritesAnEditedValueBack()
+    {
+        var original = File.ReadAllLines("simpleacc.cfg");
+        var cut = Render<ConfigPage>();
+
+        var rows = cut.FindAll("tr.rz-data-row").Select(r => string.Join("|", r.QuerySelectorAll("td").Take(3).Select(c => c.TextContent.Trim())));
+        Assert.Contains("DEFAULT|SocketAcceptPort|7160", rows);
+        Assert.Contains("SESSION|BeginString|FIXT.1.1", rows);
+        Assert.Equal(original.Count(l => l.Contains('=')), rows.Count());
+
+        var saveChanges = cut.FindAll("button").Single(b => b.TextContent.Contains("Save Changes"));
+        Assert.True(saveChanges.HasAttribute("disabled"));
+
+        // Edit the HeartBtInt row, keep it with the row's save icon, then save the file.
+        var row = cut.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("HeartBtInt"));
+        row.QuerySelectorAll("button")[0].Click();
+        row = cut.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("HeartBtInt"));
+        row.QuerySelector("input")!.Change("45");
+        cut.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("HeartBtInt")).QuerySelectorAll("button")[1].Click();
+        saveChanges = cut.FindAll("button").Single(b => b.TextContent.Contains("Save Changes"));
+        Assert.False(saveChanges.HasAttribute("disabled"));
+        saveChanges.Click();
+
+        Assert.Equal(original.Select(l => l == "HeartBtInt=30" ? "HeartBtInt=45" : l), File.ReadAllLines("simpleacc.cfg"));
+        Assert.Contains(Notifications.Messages, m => m.Summary == "Saved");
+    }
+
+    [Fact]
+    public void HandlerReadsAndRewritesOnlyTheAppDataDictionary()
+    {
+        var original = File.ReadAllLines("simpleacc.cfg");
+        var handler = new ConfigHandler();
+        Assert.Equal("FIXFSRA.xml", handler.AppDataDictionary);
+
+        handler.UpdateAppDataDictionary("FIXFSRA7.xml");
+        Assert.Equal("FIXFSRA7.xml", handler.AppDataDictionary);
+        Assert.Equal(original.Select(l => l == "AppDataDictionary=FIXFSRA.xml" ? "AppDataDictionary=FIXFSRA7.xml" : l), File.ReadAllLines("simpleacc.cfg"));
+    }
+}
