@@ -20,12 +20,12 @@ public class ConfigTests : PageContext
         var saveChanges = cut.FindAll("button").Single(b => b.TextContent.Contains("Save Changes"));
         Assert.True(saveChanges.HasAttribute("disabled"));
 
-        // Edit the HeartBtInt row, keep it with the row's save icon, then save the file.
-        var row = cut.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("HeartBtInt"));
-        row.QuerySelectorAll("button")[0].Click();
-        row = cut.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("HeartBtInt"));
-        row.QuerySelector("input")!.Change("45");
-        cut.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("HeartBtInt")).QuerySelectorAll("button")[1].Click();
+        // Edit the HeartBtInt row, keep it with the row's save icon, then save the file. Each
+        // render replaces the row's elements, so it is looked up again every step.
+        AngleSharp.Dom.IElement HeartBtIntRow() => cut.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("HeartBtInt"));
+        HeartBtIntRow().QuerySelectorAll("button")[0].Click();
+        HeartBtIntRow().QuerySelector("input")!.Change("45");
+        HeartBtIntRow().QuerySelectorAll("button")[1].Click();
         saveChanges = cut.FindAll("button").Single(b => b.TextContent.Contains("Save Changes"));
         Assert.False(saveChanges.HasAttribute("disabled"));
         saveChanges.Click();
