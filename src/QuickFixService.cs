@@ -42,7 +42,7 @@ public class QuickFixService
 
     /// <summary>
     /// Starts the acceptor during construction; any failure, such as a missing config file, is
-    /// swallowed and leaves the service with no running acceptor.
+    /// logged and leaves the service with no running acceptor.
     /// </summary>
     public QuickFixService(ILogger<QuickFixService> logger)
     {
@@ -54,9 +54,9 @@ public class QuickFixService
             // Initialize FIX Service
             InitializeAcceptor();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-
+            _logger.LogError(ex, "Acceptor not started from {ConfigFilePath}", configFilePath);
         }
     }
 
@@ -175,9 +175,9 @@ public class QuickFixService
         csvContent.AppendLine("SequenceNumber, MessageType, Content");
         foreach (var message in messages)
         {
-            // Content is written unquoted; it holds FIX text with "^A" separators, so any comma
-            // inside a field value adds extra CSV columns.
-            csvContent.AppendLine($"{message.SequenceNumber},{message.MessageType},{message.Content}");
+            // Content is FIX text with "^A" separators; it is quoted, since a field value may hold
+            // a comma or a line break.
+            csvContent.AppendLine($"{message.SequenceNumber},{message.MessageType},{CsvField(message.Content)}");
         }
         // Overwrites an existing file at the path.
         File.WriteAllText(filePath, csvContent.ToString());
@@ -191,8 +191,11 @@ public class QuickFixService
         csvContent.AppendLine("SequenceNumber, MessageType, Content, RejectionReason");
         foreach (var message in messages)
         {
-            csvContent.AppendLine($"{message.SequenceNumber},{message.MessageType},{message.Content},{message.RejectionReason}");
+            csvContent.AppendLine($"{message.SequenceNumber},{message.MessageType},{CsvField(message.Content)},{CsvField(message.RejectionReason)}");
         }
         File.WriteAllText(filePath, csvContent.ToString());
     }
+
+    // Quotes a text field for CSV, doubling the quotes inside it.
+    private static string CsvField(string value) => $"\"{value?.Replace("\"", "\"\"")}\"";
 }

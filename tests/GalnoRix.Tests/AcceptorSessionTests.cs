@@ -1,3 +1,5 @@
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Testing;
 using Xunit;
 
 namespace GalnoRix.Tests;
@@ -50,5 +52,15 @@ public class AcceptorSessionTests
         {
             service.StopAcceptor();
         }
+    }
+
+    [Fact]
+    public void StartWithoutConfigLogsTheFailure()
+    {
+        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("galnorix").FullName);
+        var logger = new FakeLogger<QuickFixService>();
+
+        new QuickFixService(logger);
+        Assert.Equal(LogLevel.Error, logger.LatestRecord.Level);
     }
 }

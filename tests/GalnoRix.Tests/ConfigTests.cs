@@ -20,18 +20,35 @@ public class ConfigTests : PageContext
         var saveChanges = cut.FindAll("button").Single(b => b.TextContent.Contains("Save Changes"));
         Assert.True(saveChanges.HasAttribute("disabled"));
 
-        // Edit the HeartBtInt row, keep it with the row's save icon, then save the file. Each
-        // render replaces the row's elements, so it is looked up again every step.
-        AngleSharp.Dom.IElement HeartBtIntRow() => cut.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("HeartBtInt"));
-        HeartBtIntRow().QuerySelectorAll("button")[0].Click();
-        HeartBtIntRow().QuerySelector("input")!.Change("45");
-        HeartBtIntRow().QuerySelectorAll("button")[1].Click();
+        EditHeartBtInt(cut);
         saveChanges = cut.FindAll("button").Single(b => b.TextContent.Contains("Save Changes"));
         Assert.False(saveChanges.HasAttribute("disabled"));
         saveChanges.Click();
 
         Assert.Equal(original.Select(l => l == "HeartBtInt=30" ? "HeartBtInt=45" : l), File.ReadAllLines("simpleacc.cfg"));
         Assert.Contains(Notifications.Messages, m => m.Summary == "Saved");
+    }
+
+    // Edit the HeartBtInt row to 45 and keep it with the row's save icon. Each render replaces
+    // the row's elements, so it is looked up again every step.
+    private static void EditHeartBtInt(IRenderedComponent<ConfigPage> cut)
+    {
+        AngleSharp.Dom.IElement HeartBtIntRow() => cut.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("HeartBtInt"));
+        HeartBtIntRow().QuerySelectorAll("button")[0].Click();
+        HeartBtIntRow().QuerySelector("input")!.Change("45");
+        HeartBtIntRow().QuerySelectorAll("button")[1].Click();
+    }
+
+    [Fact]
+    public void SaveKeepsLinesBeforeTheFirstSectionAndSectionsOfOneName()
+    {
+        var original = new[] { "# acceptor settings", "[DEFAULT]", "HeartBtInt=30", "[SESSION]", "SenderCompID=TARGET", "[SESSION]", "SenderCompID=TARGET2" };
+        File.WriteAllLines("simpleacc.cfg", original);
+        var cut = Render<ConfigPage>();
+
+        EditHeartBtInt(cut);
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Save Changes")).Click();
+        Assert.Equal(original.Select(l => l == "HeartBtInt=30" ? "HeartBtInt=45" : l), File.ReadAllLines("simpleacc.cfg"));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Bunit;
 using GalnoRix.FIXCode;
 using GalnoRix.Pages;
@@ -15,7 +16,8 @@ public class FixAcceptorPageTests : PageContext
         MessageTypeDesc = "NewOrderSingle",
         SenderCompID = "SENDER",
         TargetCompID = "TARGET",
-        Content = $"8=FIXT.1.1^A35=D^A34={sequenceNumber}^A55=AAPL^A10=000^A"
+        // A ClOrdID may itself hold "^A", which cuts a piece with no numeric tag from it.
+        Content = $"8=FIXT.1.1^A35=D^A34={sequenceNumber}^A11=A^Ax=1^A55=AAPL^A10=000^A"
     };
 
     private static readonly QuickFixMessage Reject = new()
@@ -52,7 +54,7 @@ public class FixAcceptorPageTests : PageContext
         Assert.Contains("Sequence Number: 2", details.TextContent);
         Assert.Contains("Message Type: NewOrderSingle", details.TextContent);
         var tags = details.QuerySelectorAll("tr.rz-data-row").Select(r => string.Join("|", r.QuerySelectorAll("td").Select(c => c.TextContent.Trim())));
-        Assert.Equal(new[] { "8|BeginString|FIXT.1.1", "35|MsgType|D", "34|MsgSeqNum|2", "55|Symbol|AAPL", "10|CheckSum|000" }, tags);
+        Assert.Equal(new[] { "8|BeginString|FIXT.1.1", "35|MsgType|D", "34|MsgSeqNum|2", "11|ClOrdID|A", "55|Symbol|AAPL", "10|CheckSum|000" }, tags);
         Assert.DoesNotContain("Rejection Reason", details.TextContent);
 
         cut.FindAll("tr.rz-data-row")[1].Click();
@@ -84,8 +86,20 @@ public class FixAcceptorPageTests : PageContext
         Assert.Equal(new[]
         {
             "SequenceNumber, MessageType, Content",
-            $"3,3,{Reject.Content}",
-            $"5,D,{Order(5).Content}"
+            $"3,3,\"{Reject.Content}\"",
+            $"5,D,\"{Order(5).Content}\""
         }, File.ReadAllLines("messages.csv"));
+    }
+
+    [Fact]
+    public async Task LeavingThePageLetsGoOfTheServiceEvents()
+    {
+        Render<FixAcceptor>();
+        await DisposeComponentsAsync();
+
+        foreach (var name in new[] { "OnMessageReceived", "OnConnectionStatusChanged" })
+        {
+            Assert.Null(typeof(QuickFixService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(QuickFix));
+        }
     }
 }

@@ -25,8 +25,8 @@ public class RejectedMessagesTests
         Assert.Equal(new[]
         {
             "SequenceNumber, MessageType, Content, RejectionReason",
-            "4,3,35=3^A34=4^A,Required tag missing",
-            "7,3,35=3^A34=7^A,Value is incorrect"
+            "4,3,\"35=3^A34=4^A\",\"Required tag missing\"",
+            "7,3,\"35=3^A34=7^A\",\"Value is incorrect\""
         }, File.ReadAllLines("rejected.csv"));
     }
 }

@@ -52,6 +52,8 @@ public class XmlEditorTests : PageContext
         WorkDir.WaitFor(() => Notifications.Messages.Any(m => m.Summary == "Not Saved"));
         Assert.Equal("FIXFSRA.xml", new ConfigHandler().AppDataDictionary);
         Assert.False(File.Exists("FIXFSRA1.xml"));
+        // The acceptor that the save stopped is started again.
+        WorkDir.WaitFor(() => WorkDir.Listening(WorkDir.FixPort));
     }
 
     [Fact]

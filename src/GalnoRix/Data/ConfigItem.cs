@@ -4,6 +4,8 @@ namespace GalnoRix.Data
     public class ConfigItem
     {
         public string Section { get; set; }
+        // Which section header of the file, counted from 1, the item stands under.
+        public int SectionNumber { get; set; }
         public string Key { get; set; }
         public string Value { get; set; }
     }

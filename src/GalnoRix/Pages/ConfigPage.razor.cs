@@ -176,6 +176,7 @@ namespace GalnoRix.Pages
         {
             var lines = File.ReadAllLines(configFilePath); // Read all lines from the config file.
             var currentSection = string.Empty; // Track the current section.
+            var sectionNumber = 0; // Count the section headers, so sections of the same name stay apart.
 
             foreach (var line in lines)
             {
@@ -186,6 +187,7 @@ namespace GalnoRix.Pages
                 if (line.StartsWith("[") && line.EndsWith("]"))
                 {
                     currentSection = line.Trim('[', ']');
+                    sectionNumber++;
                 }
                 else if (!string.IsNullOrEmpty(currentSection))
                 {
@@ -196,6 +198,7 @@ namespace GalnoRix.Pages
                         configData.Add(new ConfigItem
                         {
                             Section = currentSection,
+                            SectionNumber = sectionNumber,
                             Key = parts[0].Trim(),
                             Value = parts[1].Trim()
                         });
@@ -213,16 +216,17 @@ namespace GalnoRix.Pages
         // Save the modified configuration back to the file.
         private void SaveConfig()
         {
-            var lines = new List<string>(); // Collect lines to write to the file.
-            var lastSection = string.Empty; // Track the last written section.
+            // Keep the lines before the first section header, which the grid does not hold.
+            var lines = File.ReadLines(configFilePath).TakeWhile(line => !(line.StartsWith("[") && line.EndsWith("]"))).ToList();
+            var lastSectionNumber = 0; // Track the last written section.
 
             foreach (var item in configData)
             {
-                // Write the section header if it changes.
-                if (item.Section != lastSection)
+                // Write the section header at the first item of each section.
+                if (item.SectionNumber != lastSectionNumber)
                 {
                     lines.Add($"[{item.Section}]");
-                    lastSection = item.Section;
+                    lastSectionNumber = item.SectionNumber;
                 }
 
                 // Write the key-value pair.

@@ -15,7 +15,7 @@ namespace GalnoRix.Pages
     /// Blazor routes this component to /fix-acceptor, so links to the page must use this path.
     /// </summary>
     [Route("/fix-acceptor")]
-    public class FixAcceptor : ComponentBase
+    public class FixAcceptor : ComponentBase, IDisposable
     {
         [Inject]
         private FixDictionaryService fixDictionaryService { get; set; }
@@ -363,6 +363,14 @@ namespace GalnoRix.Pages
             quickFixService.OnConnectionStatusChanged += OnConnectionStatusChanged;
         }
 
+        // Blazor disposes the page when the user leaves it; the service outlives it, so the page
+        // lets go of the service's events.
+        public void Dispose()
+        {
+            quickFixService.OnMessageReceived -= OnMessageReceived;
+            quickFixService.OnConnectionStatusChanged -= OnConnectionStatusChanged;
+        }
+
         private void OnMessageReceived()
         {
             // The service raises its events from its own threads, not from the component's
@@ -426,9 +434,8 @@ namespace GalnoRix.Pages
 
         private string GetFullTagName(string tagType)
         {
-            // int.Parse throws FormatException for a non-numeric tag and OverflowException for one
-            // beyond int range. Because this runs during rendering through messageDetail, that
-            // exception escapes the render of the details panel.
+            // int.Parse throws for a non-numeric tag or one beyond int range, so ParseMessageToTags
+            // passes only tags that parse.
             return fixDictionaryService.GetTagName(int.Parse(tagType));
         }
 
@@ -442,10 +449,11 @@ namespace GalnoRix.Pages
             foreach (var pair in tagValuePairs)
             {
                 var keyValue = pair.Split('=');
-                // Only segments with exactly one '=' become rows. Empty segments are skipped, and
-                // so are values that themselves contain '='. For "35=D" the row is Tag "35", its
+                // Only segments with exactly one '=' and a numeric tag become rows. Empty segments
+                // are skipped, and so are values that themselves contain '=', and pieces such as
+                // "x=1" cut from a value that holds "^A". For "35=D" the row is Tag "35", its
                 // dictionary name and Value "D".
-                if (keyValue.Length == 2)
+                if (keyValue.Length == 2 && int.TryParse(keyValue[0], out _))
                 {
                     tags.Add(new InnerMessage(keyValue[0], GetFullTagName(keyValue[0]), keyValue[1]));
                 }

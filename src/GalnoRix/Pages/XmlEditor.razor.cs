@@ -241,8 +241,7 @@ namespace GalnoRix.Pages
             try
             {
                 // The acceptor is stopped before anything is read or written; if any later step
-                // throws, the catch block below does not restart it, so the session stays down
-                // after a failed save.
+                // throws, the catch block below starts it again.
                 quickFixService.StopAcceptor();
 
                 // Get the content from the editor
@@ -286,6 +285,17 @@ namespace GalnoRix.Pages
                 });
 
                 System.Console.WriteLine($"Error saving file: {ex.Message}");
+
+                // Start the acceptor again on the settings as they stand; when that start was the
+                // step that failed, it fails again here and is only written to the console.
+                try
+                {
+                    quickFixService.ReinitializeAcceptor();
+                }
+                catch (Exception restartEx)
+                {
+                    System.Console.WriteLine($"Error restarting acceptor: {restartEx.Message}");
+                }
             }
         }
 
