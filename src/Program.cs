@@ -31,7 +31,7 @@ internal class Program
             options.Duration = TimeSpan.FromDays(365); // The duration of the cookie
         });
 
-        // Step 1: Register as a Singleton
+        // Register as a Singleton
         builder.Services.AddSingleton<QuickFixService>(); // Register QuickFixService
         // FixDictionaryService loads its XML file in its constructor, on first resolution.
         builder.Services.AddSingleton<FixDictionaryService>(); // File Service for iFIX Dictionary Parsing
@@ -65,7 +65,7 @@ internal class Program
 
         // Resolving the singleton here runs its constructor, which starts the FIX acceptor before
         // the web host begins serving rather than on the first page request.
-        var _quickFixService = app.Services.GetRequiredService<QuickFixService>();
+        app.Services.GetRequiredService<QuickFixService>();
 
         // Configure the HTTP request pipeline.
         if (!app.Environment.IsDevelopment())

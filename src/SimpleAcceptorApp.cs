@@ -57,7 +57,7 @@ public class SimpleAcceptorApp : QuickFix.IApplication
         int sequenceNumber = message.Header.GetInt(QuickFix.Fields.Tags.MsgSeqNum);
         // SOH (0x01) field separators are replaced with "^A" so content is readable in the UI and
         // CSV.
-        string sequencedContent = message.ToString().Replace(((char)1).ToString(), "^A");
+        string readableContent = message.ToString().Replace("\u0001", "^A");
 
         quickFixService.AddMessage(new QuickFixMessage
         {
@@ -67,7 +67,7 @@ public class SimpleAcceptorApp : QuickFix.IApplication
             MessageTypeDesc = fixDictionaryService.GetMessageTypeName(QuickFix.Fields.MsgType.REJECT),
             SenderCompID = message.Header.GetString(QuickFix.Fields.Tags.SenderCompID),
             TargetCompID = message.Header.GetString(QuickFix.Fields.Tags.TargetCompID),
-            Content = sequencedContent,
+            Content = readableContent,
             RejectionReason = rejectionReason,
             IsRejected = true
         });
@@ -78,7 +78,7 @@ public class SimpleAcceptorApp : QuickFix.IApplication
         // GetInt/GetString throw if MsgSeqNum or MsgType is absent in the header.
         int sequenceNumber = message.Header.GetInt(QuickFix.Fields.Tags.MsgSeqNum);
         string msgType = message.Header.GetString(QuickFix.Fields.Tags.MsgType);
-        string sequencedContent = message.ToString().Replace("\u0001", "^A");
+        string readableContent = message.ToString().Replace("\u0001", "^A");
 
         quickFixService.AddMessage(new QuickFixMessage
         {
@@ -88,10 +88,10 @@ public class SimpleAcceptorApp : QuickFix.IApplication
             MessageTypeDesc = fixDictionaryService.GetMessageTypeName(msgType),
             SenderCompID = message.Header.GetString(QuickFix.Fields.Tags.SenderCompID),
             TargetCompID = message.Header.GetString(QuickFix.Fields.Tags.TargetCompID),
-            Content = sequencedContent,
+            Content = readableContent,
             IsRejected = isRejected
         });
-        Console.WriteLine(direction + ": " + sequencedContent);
+        Console.WriteLine(direction + ": " + readableContent);
     }
 
     public void OnCreate(SessionID sessionID) { }
