@@ -31,11 +31,14 @@ public class XmlEditorTests : PageContext
         JSInterop.Setup<string>("blazorMonaco.editor.getValue", _ => true).SetResult(edited);
         File.WriteAllText("FIXFSRA1.xml", "");
         QuickFix.StopAcceptor();
+        var restarted = false;
+        QuickFix.OnConnectionStatusChanged += () => restarted = true;
 
         EditAndSave();
 
         // The save runs on after the click returns; restarting the acceptor is its last step.
-        WorkDir.WaitFor(() => WorkDir.Listening(WorkDir.FixPort));
+        WorkDir.WaitFor(() => restarted);
+        Assert.True(WorkDir.Listening(WorkDir.FixPort));
         Assert.Equal(edited, File.ReadAllText("FIXFSRA2.xml"));
         Assert.Equal("FIXFSRA2.xml", new ConfigHandler().AppDataDictionary);
         Assert.Contains(Notifications.Messages, m => m.Summary == "Saved");
